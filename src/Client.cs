@@ -10,7 +10,8 @@ using System.Threading.Tasks;
 namespace Transmitter {
     /// <summary>
     /// Sender side of the transfer. All messages are UTF-8 text written straight to the socket with
-    /// no framing, so each ReadString assumes one Read returns exactly one reply from the peer.
+    /// no framing. Every reply of the receiver is a one-character signal, so ReadString reads one
+    /// character, even when two replies arrive together.
     /// </summary>
     class Client {
         /// <summary>
@@ -260,14 +261,14 @@ namespace Transmitter {
         }
 
         /// <summary>
-        /// Returns null on a closed connection or a socket error. Callers treat null as an
-        /// unrecognised signal.
+        /// Reads one signal character. Returns null on a closed connection or a socket error.
+        /// Callers treat null as an unrecognised signal.
         /// </summary>
         private string ReadString() {
             string message = null;
             byte[] buffer = new byte[BUFFER_MAX];
             try {
-                int count = netstream.Read(buffer, 0, buffer.Length);
+                int count = netstream.Read(buffer, 0, 1);
                 if (count != 0) {
                     message = Encoding.UTF8.GetString(buffer, 0, count);
                 }

@@ -99,9 +99,7 @@ namespace Transmitter {
                 return true;
             }
             catch (Exception e) {
-                // This message says RemoveTemp even though this method removes the download
-                // folder, so search the log accordingly.
-                Debug.Log(string.Format("error RemoveTemp message: {0}", e.Message));
+                Debug.Log(string.Format("error RemoveDownload message: {0}", e.Message));
                 return false;
             }
         }

@@ -81,11 +81,13 @@ namespace Transmitter {
       try {
         listener = new TcpListener(ipEndPoint);
         listener.Start();
+        // Stopping the listener ends a blocked AcceptTcpClient, so Stop also ends a waiting run.
+        token.Register(listener.Stop);
 
         while (true) {
           onProgressChanged.Report(new Tuple<string, string, int>("In a waiting for incoming connection request...", null, 0));
-          // Cancellation is checked only between connections and between chunks; a blocked
-          // AcceptTcpClient is not interrupted by the token.
+          // Cancellation is checked between connections and between chunks; while waiting for a
+          // connection, the stopped listener makes AcceptTcpClient throw.
           token.ThrowIfCancellationRequested();
           using (client = listener.AcceptTcpClient()) {
             using (netstream = client.GetStream()) {
@@ -186,6 +188,9 @@ namespace Transmitter {
             }
           }
         }
+      } catch (Exception) when (token.IsCancellationRequested) {
+        // The error of an AcceptTcpClient ended by Stop: the run ends as cancelled.
+        throw new OperationCanceledException(token);
       } finally {
         // This runs only when the loop exits, by cancellation or a listener failure. Streams left
         // open by an earlier cancellation are closed here.

@@ -7,8 +7,11 @@ using System.Windows.Forms;
 using Xunit;
 
 namespace Transmitter.Tests {
-    /// <summary>Starts the Transmitter through its own Main, as a user does, and works its window.</summary>
-    sealed class RunningTransmitter : IDisposable {
+    /// <summary>
+    /// Starts the Transmitter through its own Main, as a user does, and works its window. Mono's
+    /// WinForms posts to the first UI thread only, so the tests share one running program.
+    /// </summary>
+    public sealed class RunningTransmitter : IDisposable {
         public readonly MainForm Form;
         readonly Thread thread;
 
@@ -18,7 +21,7 @@ namespace Transmitter.Tests {
             thread.Start();
             for (int i = 0; i < 200 && Form == null; i++) {
                 Thread.Sleep(50);
-                Form = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.IsHandleCreated);
+                Form = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
             }
             Assert.NotNull(Form);
         }
@@ -51,21 +54,25 @@ namespace Transmitter.Tests {
         }
     }
 
-    public class MainFormTests {
+    public class MainFormTests : IClassFixture<RunningTransmitter> {
+        readonly RunningTransmitter program;
+
+        public MainFormTests(RunningTransmitter program) {
+            this.program = program;
+        }
+
         [Fact]
         public void ABadAddressIsLoggedToTheBoxAndTheFileBesideTheProgramAndNothingStarts() {
             string logPath = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), Debug.LogName);
             long before = File.Exists(logPath) ? new FileInfo(logPath).Length : 0;
 
-            using (var program = new RunningTransmitter()) {
-                program.Do(() => {
-                    program.Control<TextBox>("addressTB").Text = "127.0.0.1";
-                    program.Control<Button>("startButton").PerformClick();
-                });
+            program.Do(() => {
+                program.Control<TextBox>("addressTB").Text = "127.0.0.1";
+                program.Control<Button>("startButton").PerformClick();
+            });
 
-                program.WaitForLog("Error: System.Exception: Wrong format of address 127.0.0.1");
-                Assert.True(program.On(() => program.Control<Button>("startButton").Enabled));
-            }
+            program.WaitForLog("Error: System.Exception: Wrong format of address 127.0.0.1");
+            Assert.True(program.On(() => program.Control<Button>("startButton").Enabled));
             // Mono lets no other stream of this process open the log while Debug holds it, so
             // another process reads it, as a user would.
             var cat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("cat", logPath) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -73,12 +80,45 @@ namespace Transmitter.Tests {
         }
 
         [Fact]
-        public void TheModeSwitchNamesTheCounter() {
-            using (var program = new RunningTransmitter()) {
-                Assert.Equal("Received:", program.On(() => program.Control<Label>("stateL").Text));
-                program.Do(() => program.Control<RadioButton>("sendRB").Checked = true);
-                Assert.Equal("Sent:", program.On(() => program.Control<Label>("stateL").Text));
+        public void AReceiveStartedInTheWindowSavesWhatIsSentAndStopEndsItAndFreesThePort() {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string oldDir = Directory.GetCurrentDirectory();
+            string address = TransferTests.FreeAddress();
+            try {
+                Directory.SetCurrentDirectory(dir);
+                File.WriteAllText("sent.txt", "payload");
+                program.Do(() => {
+                    program.Control<TextBox>("addressTB").Text = address;
+                    program.Control<Button>("startButton").PerformClick();
+                });
+                program.WaitForLog("In a waiting for incoming connection request");
+                Assert.False(program.On(() => program.Control<Button>("startButton").Enabled));
+
+                File.Move("sent.txt", Path.Combine(Path.GetTempPath(), "sent.txt"));
+                new Client(address, new[] { Path.Combine(Path.GetTempPath(), "sent.txt") }, false, new Reports()).StartAsync(CancellationToken.None).Wait(10000);
+                program.WaitForLog("File [sent.txt] was received successfully");
+                Assert.Equal("payload", File.ReadAllText("sent.txt"));
+
+                program.Do(() => program.Control<Button>("stopButton").PerformClick());
+                program.WaitForLog("Task canceled");
+                Assert.True(program.On(() => program.Control<Button>("startButton").Enabled));
+                var again = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, int.Parse(address.Split(':')[1]));
+                again.Start();
+                again.Stop();
             }
+            finally {
+                Directory.SetCurrentDirectory(oldDir);
+                Directory.Delete(dir, true);
+                File.Delete(Path.Combine(Path.GetTempPath(), "sent.txt"));
+            }
+        }
+
+        [Fact]
+        public void TheModeSwitchNamesTheCounter() {
+            program.Do(() => program.Control<RadioButton>("sendRB").Checked = true);
+            Assert.Equal("Sent:", program.On(() => program.Control<Label>("stateL").Text));
+            program.Do(() => program.Control<RadioButton>("receiveRB").Checked = true);
+            Assert.Equal("Received:", program.On(() => program.Control<Label>("stateL").Text));
         }
     }
 }

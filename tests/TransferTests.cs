@@ -48,10 +48,15 @@ namespace Transmitter.Tests {
             oldDir = Directory.GetCurrentDirectory();
             // The Server saves into the working directory.
             Directory.SetCurrentDirectory(targetDir);
+            address = FreeAddress();
+        }
+
+        internal static string FreeAddress() {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            string address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return address;
         }
 
         public void Dispose() {
@@ -77,7 +82,8 @@ namespace Transmitter.Tests {
         [Fact]
         public void SendsEveryFileInOrderAndTheReceiverSavesAndChecksThem() {
             StartServer(true);
-            var files = new[] { Source("a.txt", 10), Source("b.bin", 5000), Source("c.dat", 2048) };
+            // The empty file's two replies come together; the sender must still read them apart.
+            var files = new[] { Source("a.txt", 10), Source("empty.txt", 0), Source("b.bin", 5000), Source("c.dat", 2048) };
             var clientReports = new Reports();
 
             new Client(address, files, true, clientReports).StartAsync(CancellationToken.None).Wait(10000);
@@ -86,9 +92,9 @@ namespace Transmitter.Tests {
                 Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(targetDir, Path.GetFileName(file))));
                 serverReports.WaitFor("Checksum of the file [" + Path.GetFileName(file) + "] matches!");
             }
-            Assert.Equal(new[] { "a.txt", "b.bin", "c.dat" },
+            Assert.Equal(new[] { "a.txt", "empty.txt", "b.bin", "c.dat" },
                 clientReports.Lines.Where(l => l.Contains("] was sent successfully for ")).Select(l => l.Substring(6, l.IndexOf(']') - 6)));
-            Assert.Contains("3 from 3", clientReports.Captions);
+            Assert.Contains("4 from 4", clientReports.Captions);
         }
 
         [Fact]
@@ -117,6 +123,28 @@ namespace Transmitter.Tests {
             Assert.Throws<AggregateException>(() => send.Wait(10000));
             Assert.True(send.IsCanceled);
             Assert.False(clientReports.Has("was sent successfully"));
+        }
+
+        [Fact]
+        public void TheSenderTakesTwoRepliesThatArriveTogetherApart() {
+            var receiver = new TcpListener(IPAddress.Loopback, 0);
+            receiver.Start();
+            var clientReports = new Reports();
+            var send = new Client("127.0.0.1:" + ((IPEndPoint)receiver.LocalEndpoint).Port, new[] { Source("empty.txt", 0) }, false, clientReports)
+                .StartAsync(CancellationToken.None);
+            using (var peer = receiver.AcceptTcpClient()) {
+                var stream = peer.GetStream();
+                var message = new byte[256];
+                stream.Read(message, 0, message.Length);
+                stream.Write(new[] { (byte)'3' }, 0, 1);
+                stream.Read(message, 0, message.Length);
+                // For an empty file the Server's Receive and Success replies follow each other at once.
+                stream.Write(Encoding.UTF8.GetBytes("30"), 0, 2);
+
+                Assert.True(send.Wait(10000));
+            }
+            receiver.Stop();
+            Assert.True(clientReports.Has("File [empty.txt] was sent successfully"));
         }
 
         [Theory]
