@@ -9,7 +9,8 @@ using Xunit;
 namespace Transmitter.Tests {
     /// <summary>
     /// Starts the Transmitter through its own Main, as a user does, and works its window. Mono's
-    /// WinForms posts to the first UI thread only, so the tests share one running program.
+    /// WinForms posts to the thread that made the first window, so the tests that make windows
+    /// share one running program, started before any other window.
     /// </summary>
     public sealed class RunningTransmitter : IDisposable {
         public readonly MainForm Form;
@@ -54,7 +55,12 @@ namespace Transmitter.Tests {
         }
     }
 
-    public class MainFormTests : IClassFixture<RunningTransmitter> {
+    [CollectionDefinition("Windows")]
+    public class WindowsCollection : ICollectionFixture<RunningTransmitter> {
+    }
+
+    [Collection("Windows")]
+    public class MainFormTests {
         readonly RunningTransmitter program;
 
         public MainFormTests(RunningTransmitter program) {

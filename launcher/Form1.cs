@@ -181,9 +181,9 @@ namespace Transmitter
 				_Bool_ = true;
 				_HashSet_.UnionWith(_Array_);
 				_List1_ = _HashSet_.ToList();
-				// args[0] is this program's path. With no repeated arguments, HashSet keeps
-				// insertion order and this index is 0.
-				_List1_.RemoveAt(_List1_.Count - _Array_.Length);
+				// args[0] is this program's path, and HashSet keeps the first of each path in
+				// insertion order, so it is the first item even when a path is given twice.
+				_List1_.RemoveAt(0);
 				DragDrop2();
 				// Clearing this closes the form straight after the run and skips saving settings.
 				__FormClosingAllText_ = "";
@@ -831,9 +831,14 @@ namespace Transmitter
 				form.Invoke(new MethodInvoker(form.Close));
 			}
 		
+			/// <summary>
+			/// Closes the box and waits for its thread, which disposes it. Closing, not only
+			/// disposing, lets Mono enable again the windows that its ShowDialog disabled.
+			/// </summary>
 			public void Dispose()
 			{
-				form.Invoke(new MethodInvoker(form.Dispose));
+				Close();
+				thread.Join();
 			}
 			
 			private volatile int _minimum;

@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+
+namespace Transmitter
+{
+	/// <summary>
+	/// The progress box that Form1.ProgressDialog shows on its own thread: a bar, Pause and Cancel.
+	/// </summary>
+	public class Form2 : Form
+	{
+		/// <summary>
+		/// While set, Form1.Pause() holds the batch.
+		/// </summary>
+		public static bool _Form2Pause_;
+		
+		public ProgressBar ProgressBar1;
+		public new Button CancelButton;
+		Button PauseButton;
+		
+		public Form2()
+		{
+			ProgressBar1 = new ProgressBar();
+			PauseButton = new Button();
+			CancelButton = new Button();
+			SuspendLayout();
+			
+			ProgressBar1.Location = new System.Drawing.Point(12, 12);
+			ProgressBar1.Size = new System.Drawing.Size(260, 23);
+			
+			PauseButton.Location = new System.Drawing.Point(116, 45);
+			PauseButton.Size = new System.Drawing.Size(75, 25);
+			PauseButton.Text = "Pause";
+			PauseButton.Click += new EventHandler(PauseButton_Click);
+			
+			// DialogResult.Cancel also closes the box, which ProgressDialog turns into a cancel.
+			CancelButton.DialogResult = DialogResult.Cancel;
+			CancelButton.Location = new System.Drawing.Point(197, 45);
+			CancelButton.Size = new System.Drawing.Size(75, 25);
+			CancelButton.Text = "Cancel";
+			
+			ClientSize = new System.Drawing.Size(284, 82);
+			Controls.Add(ProgressBar1);
+			Controls.Add(PauseButton);
+			Controls.Add(CancelButton);
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			MaximizeBox = false;
+			MinimizeBox = false;
+			ShowInTaskbar = false;
+			ResumeLayout(false);
+		}
+		
+		void PauseButton_Click(object sender, EventArgs e)
+		{
+			if (!_Form2Pause_)
+			{
+				_Form2Pause_ = true;
+				PauseButton.Text = "Resume";
+				return;
+			}
+			
+			_Form2Pause_ = false;
+			PauseButton.Text = "Pause";
+			try
+			{
+				Form1.autoEvent.Set();
+			}
+			catch
+			{
+			}
+		}
+	}
+}
