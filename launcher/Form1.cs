@@ -825,10 +825,13 @@ namespace Transmitter
 				form.Dispose();
 			}
 		
+			/// <summary>
+			/// The flag is set on the box's thread, after a Cancel click there has run its
+			/// form_Closing, which must still see the close as a cancel.
+			/// </summary>
 			public void Close()
 			{
-				closing = true;
-				form.Invoke(new MethodInvoker(form.Close));
+				form.Invoke(new MethodInvoker(delegate { closing = true; form.Close(); }));
 			}
 		
 			/// <summary>

@@ -21,7 +21,7 @@ namespace Transmitter
 		{
 			ProgressBar1 = new ProgressBar();
 			PauseButton = new Button();
-			CancelButton = new Button();
+			CancelButton = new ClickFirstButton();
 			SuspendLayout();
 			
 			ProgressBar1.Location = new System.Drawing.Point(12, 12);
@@ -32,7 +32,8 @@ namespace Transmitter
 			PauseButton.Text = "Pause";
 			PauseButton.Click += new EventHandler(PauseButton_Click);
 			
-			// DialogResult.Cancel also closes the box, which ProgressDialog turns into a cancel.
+			// DialogResult.Cancel also closes the box, which ProgressDialog turns into a cancel
+			// that replaces the token source its Click handler cancelled.
 			CancelButton.DialogResult = DialogResult.Cancel;
 			CancelButton.Location = new System.Drawing.Point(197, 45);
 			CancelButton.Size = new System.Drawing.Size(75, 25);
@@ -47,6 +48,22 @@ namespace Transmitter
 			MinimizeBox = false;
 			ShowInTaskbar = false;
 			ResumeLayout(false);
+		}
+		
+		/// <summary>
+		/// Raises Click before it hands its DialogResult to the form, as on Windows. Mono closes a
+		/// modal form as soon as the result is set, which would run the closing handlers first.
+		/// </summary>
+		class ClickFirstButton : Button
+		{
+			protected override void OnClick(EventArgs e)
+			{
+				DialogResult result = DialogResult;
+				DialogResult = DialogResult.None;
+				base.OnClick(e);
+				DialogResult = result;
+				FindForm().DialogResult = result;
+			}
 		}
 		
 		void PauseButton_Click(object sender, EventArgs e)

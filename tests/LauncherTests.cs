@@ -201,6 +201,11 @@ namespace Transmitter.Tests {
 
             Assert.True(batch.Wait(10000));
             Assert.Equal(new[] { "c1", "c2" }, Opened(3));
+
+            // The cancelled wait is not carried over: the next batch waits its interval again.
+            var watch = Stopwatch.StartNew();
+            Drop(form, "d1", "d2");
+            Assert.InRange(watch.ElapsedMilliseconds, 900, 10000);
         }
     }
 }
