@@ -13,10 +13,11 @@ namespace Transmitter
 			text.Dock = DockStyle.Fill;
 			text.Multiline = true;
 			text.ReadOnly = true;
+			text.TabStop = false;
 			text.ScrollBars = ScrollBars.Vertical;
 			text.Text = string.Join("\r\n", new string[] {
-				"Drop files on the window, or give them on the command line: they are opened one by one",
-				"with the program chosen under \"Open with\", or with the system's default program when",
+				"Drop files on the window, or give them on the command line: they are opened one by one " +
+				"with the program chosen under \"Open with\", or with the system's default program when " +
 				"\"Default program\" is checked.",
 				"",
 				"Sort: open in natural order (a2 before a10).",
