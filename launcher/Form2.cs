@@ -47,7 +47,30 @@ namespace Transmitter
 			MaximizeBox = false;
 			MinimizeBox = false;
 			ShowInTaskbar = false;
+			Load += new EventHandler(Form2_Load);
+			FormClosed += new FormClosedEventHandler(Form2_FormClosed);
 			ResumeLayout(false);
+		}
+		
+		/// <summary>
+		/// Opens where the box was last left, once a position has been saved (not both 0).
+		/// </summary>
+		void Form2_Load(object sender, EventArgs e)
+		{
+			if (Form1._Form2Left_ != 0 || Form1._Form2Top_ != 0)
+			{
+				Left = Form1._Form2Left_;
+				Top = Form1._Form2Top_;
+			}
+		}
+		
+		/// <summary>
+		/// Keeps the box's position for the next box and for ini.utf8 (Form2Left, Form2Top).
+		/// </summary>
+		void Form2_FormClosed(object sender, FormClosedEventArgs e)
+		{
+			Form1._Form2Left_ = Left;
+			Form1._Form2Top_ = Top;
 		}
 		
 		/// <summary>

@@ -187,11 +187,16 @@ namespace Transmitter.Tests {
         [Fact]
         public void TheProgressBoxHoldsTheBatchWhilePausedAndCancelStopsTheRest() {
             var form = OpenForm(Ini(Settings.Replace("Progress\tFalse", "Progress\tTrue").Replace("IntervalComboBox\t1", "IntervalComboBox\t2").Replace("Interval\t200", "Interval\t1")));
+            Form1._Form2Left_ = 40;
+            Form1._Form2Top_ = 50;
             var batch = Task.Run(() => Drop(form, "c1", "c2", "c3"));
             Assert.Single(Opened(1));
             var box = Application.OpenForms.OfType<Form2>().Single();
             var pause = box.Controls.OfType<Button>().Single(b => b.Text == "Pause");
             Assert.Equal("1 / 3", (string)box.Invoke(new Func<string>(() => box.Text)));
+            // The box opens where it was last left, and keeps where it is left for ini.utf8.
+            Assert.Equal(new System.Drawing.Point(40, 50), box.Invoke(new Func<object>(() => box.Location)));
+            box.Invoke(new Action(() => box.Location = new System.Drawing.Point(60, 70)));
 
             box.Invoke(new Action(pause.PerformClick));
             Assert.Single(Opened(2));
@@ -201,6 +206,7 @@ namespace Transmitter.Tests {
 
             Assert.True(batch.Wait(10000));
             Assert.Equal(new[] { "c1", "c2" }, Opened(3));
+            Assert.Equal(new[] { 60, 70 }, new[] { Form1._Form2Left_, Form1._Form2Top_ });
 
             // The cancelled wait is not carried over: the next batch waits its interval again.
             var watch = Stopwatch.StartNew();
