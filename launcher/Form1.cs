@@ -231,12 +231,12 @@ namespace Transmitter
 				}
 
 				_st1_ = __PathAllText_;
-				// Each pass adds the first line that has text, up to a tab or a tab-separated "//"
-				// remark, then removes that line.
+				// Each pass adds the first line that starts with text, up to a tab or a tab-separated
+				// "//" remark, then removes that line. Blank and tab-indented lines are skipped.
 				while (Regex.IsMatch(_st1_, @"^[^\t\r\n]+(\t+//|\t|\r|\n|$)", RegexOptions.Multiline))
 				{
-					ExeComboBox.Items.Add(Regex.Match(_st1_, @"^.+?(?=(\t+//|\t|\r|\n|$))", RegexOptions.Multiline).Value);
-					regexpattern1 = new Regex(@"^.+?$", RegexOptions.Multiline);
+					ExeComboBox.Items.Add(Regex.Match(_st1_, @"^[^\t\r\n]+?(?=(\t+//|\t|\r|\n|$))", RegexOptions.Multiline).Value);
+					regexpattern1 = new Regex(@"^[^\t\r\n].*?$", RegexOptions.Multiline);
 					_st1_ = regexpattern1.Replace(_st1_, "", 1);
 				}
 
@@ -700,7 +700,11 @@ namespace Transmitter
 			if (Form2._Form2Pause_)
 			{
 				autoEvent = new AutoResetEvent(false);
-				autoEvent.WaitOne();
+				// Read again: a Cancel or Resume before the new event existed set the old one.
+				if (Form2._Form2Pause_)
+				{
+					autoEvent.WaitOne();
+				}
 			}
 		}
 		

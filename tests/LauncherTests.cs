@@ -113,7 +113,9 @@ namespace Transmitter.Tests {
 
         [Fact]
         public void SettingsAreReadAndWrittenBackOnlyWhenTheyChangeKeepingThePathLines() {
-            string ini = Ini(Settings.Replace("IntervalComboBox\t1", "IntervalComboBox\t3").Replace("ExeComboBox\t1", "ExeComboBox\t2").Replace("Interval\t200", "Interval\t7"));
+            // A blank line and a tab-indented remark between two programs are no programs.
+            string ini = Ini(Settings.Replace("IntervalComboBox\t1", "IntervalComboBox\t3").Replace("ExeComboBox\t1", "ExeComboBox\t2").Replace("Interval\t200", "Interval\t7"))
+                .Replace("\r\n/bin/second", "\r\n\r\n\t// remark\r\n/bin/second");
             var form = OpenForm(ini);
             Assert.Equal(new object[] { opener, "/bin/second" }, Get<ComboBox>(form, "ExeComboBox").Items.Cast<object>());
             Assert.Equal("/bin/second", Get<ComboBox>(form, "ExeComboBox").SelectedItem);
