@@ -218,9 +218,9 @@ namespace Transmitter {
             if (watch == null) {
                 return null;
             }
-            // The last field is hundredths of a second. For example, 345 ms gives 345/10.0 = 34.5,
-            // which formats as "35".
-            return String.Format("{0:00}:{1:00}:{2:00}.{3:00}", watch.Elapsed.Hours, watch.Elapsed.Minutes, watch.Elapsed.Seconds, watch.Elapsed.Milliseconds / 10.0);
+            // The last field is hundredths of a second. For example, 345 ms gives 345/10 = 34, and
+            // 999 ms gives 99.
+            return String.Format("{0:00}:{1:00}:{2:00}.{3:00}", watch.Elapsed.Hours, watch.Elapsed.Minutes, watch.Elapsed.Seconds, watch.Elapsed.Milliseconds / 10);
         }
 
         /// <summary>

@@ -184,6 +184,15 @@ namespace Transmitter {
                 #endregion
               } catch (Exception ex) {
                 onProgressChanged.Report(new Tuple<string, string, int>($"Error:  {ex}", null, 0));
+                // The file that the error left open is closed, so the same name can be received
+                // again. A close that fails too, as on a full disk, leaves the loop running.
+                if (fs != null) {
+                  try {
+                    fs.Close();
+                  } catch {
+                  }
+                  fs = null;
+                }
               }
             }
           }
@@ -240,13 +249,12 @@ namespace Transmitter {
       if (watch == null)
         return null;
 
-      // The last field shows hundredths of a second; for example 456 ms gives 45.6, which formats
-      // as 46.
+      // The last field shows hundredths of a second; for example 456 ms gives 45, and 999 ms 99.
       return String.Format("{0:00}:{1:00}:{2:00}.{3:00}"
                   , watch.Elapsed.Hours
                   , watch.Elapsed.Minutes
                   , watch.Elapsed.Seconds
-                  , watch.Elapsed.Milliseconds / 10.0);
+                  , watch.Elapsed.Milliseconds / 10);
     }
 
     /// <summary>

@@ -98,6 +98,30 @@ namespace Transmitter.Tests {
         }
 
         [Fact]
+        public void AFileWhoseConnectionBrokeIsReceivedWhenItIsSentAgain() {
+            StartServer(false);
+            string file = Source("again.bin", 5000);
+            using (var peer = new TcpClient("127.0.0.1", int.Parse(address.Split(':')[1]))) {
+                var stream = peer.GetStream();
+                var reply = new byte[16];
+                Action<string> send = s => { var b = Encoding.UTF8.GetBytes(s); stream.Write(b, 0, b.Length); };
+                send("2;1");
+                stream.Read(reply, 0, reply.Length);
+                send("again.bin;5000;");
+                stream.Read(reply, 0, reply.Length);
+                stream.Write(new byte[1000], 0, 1000);
+                // The connection is reset in the middle of the file.
+                peer.LingerState = new LingerOption(true, 0);
+                peer.Client.Close(0);
+            }
+            serverReports.WaitFor("Error:  System.IO.IOException");
+
+            new Client(address, new[] { file }, false, new Reports()).StartAsync(CancellationToken.None).Wait(10000);
+
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(targetDir, "again.bin")));
+        }
+
+        [Fact]
         public void AChecksumMismatchIsLoggedAndTheNextFileStillGoes() {
             StartServer(true);
             var files = new[] { Source("first.bin", 3000), Source("second.bin", 20) };
