@@ -133,24 +133,24 @@ namespace Transmitter
 		Button QButton;
 		CheckBox ProgressCheckBox;
 		CheckBox DefaultCheckBox;
-		HashSet<string> _HashSet_ = new HashSet<string>();
-		static bool _Bool_;
-		static int _1_;
-		List<string> _List1_ = new List<string>();
-		string[] _Array_;
+		HashSet<string> _PathSet_ = new HashSet<string>();
+		static bool _FromCommandLine_;
+		static int _Step_;
+		List<string> _Files_ = new List<string>();
+		string[] _Paths_;
 		FileSystemWatcher FileSystemWatcher1;
 		
 		static decimal _IntervalMultiply_ = decimal.One;
-		static decimal _IntervalInt_ = 0;
-		static decimal _IntervalDecimal_ = 0;
+		static decimal _IntervalRepeat_ = 0;
+		static decimal _IntervalLeft_ = 0;
 		
 		GroupBox groupBox1;
 		
 		public static bool _Form2Exists_ = false;
 		public static int _Form2Left_;
 		public static int _Form2Top_;
-		static string _st1_;
-		static string _st2_;
+		static string _IniText_;
+		static string _SelectedExe_;
 	
 		public Form1()
 		{
@@ -162,28 +162,28 @@ namespace Transmitter
 		{	
 			Directory.SetCurrentDirectory(Application.StartupPath);
 
-			_st1_ = Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8");
+			_IniText_ = Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8");
 			// Renames only the first "[Paths]" header to "[Path]". Without that, ReadConfig cannot
 			// find the section and the form closes.
-			if (Regex.IsMatch(_st1_, "^(.*?\r\n)[[]Paths[]]", RegexOptions.Singleline))
+			if (Regex.IsMatch(_IniText_, "^(.*?\r\n)[[]Paths[]]", RegexOptions.Singleline))
 			{
-				_st1_ = Regex.Replace(_st1_, "^(.*?\r\n)[[]Paths[]]", "$1[Path]", RegexOptions.Singleline);
-				Alphaleonis.Win32.Filesystem.File.WriteAllText("ini.utf8", _st1_);
+				_IniText_ = Regex.Replace(_IniText_, "^(.*?\r\n)[[]Paths[]]", "$1[Path]", RegexOptions.Singleline);
+				Alphaleonis.Win32.Filesystem.File.WriteAllText("ini.utf8", _IniText_);
 			}
 			
 			FileSystemWatcher1.Path = Application.StartupPath;
 			
 			ReadConfig();
 			
-			_Array_ = Environment.GetCommandLineArgs();
-			if (_Array_.Length > 1)
+			_Paths_ = Environment.GetCommandLineArgs();
+			if (_Paths_.Length > 1)
 			{
-				_Bool_ = true;
-				_HashSet_.UnionWith(_Array_);
-				_List1_ = _HashSet_.ToList();
+				_FromCommandLine_ = true;
+				_PathSet_.UnionWith(_Paths_);
+				_Files_ = _PathSet_.ToList();
 				// args[0] is this program's path, and HashSet keeps the first of each path in
 				// insertion order, so it is the first item even when a path is given twice.
-				_List1_.RemoveAt(0);
+				_Files_.RemoveAt(0);
 				DragDrop2();
 				// Clearing this closes the form straight after the run and skips saving settings.
 				__FormClosingAllText_ = "";
@@ -207,7 +207,7 @@ namespace Transmitter
 				{
 					try
 					{
-						_st1_ = Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8");
+						_IniText_ = Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8");
 						break;
 					}
 					catch (IOException)
@@ -218,26 +218,26 @@ namespace Transmitter
 				
 				// Three sections are read: text before [Path], the program lines between [Path]
 				// and [FormClosing], and everything after [FormClosing].
-				__BasicAllText_ = Regex.Match(_st1_, @"^.*?\r\n(?=[[]Path[]])", RegexOptions.Singleline).Value;
-				__PathAllText_ = Regex.Match(_st1_, @"(?<=(^|\n)[[]Path[]]\r\n).*?\r\n(?=[[]FormClosing[]])", RegexOptions.Singleline).Value;
-				__FormClosingAllText_ = Regex.Match(_st1_, @"(?<=(^|\n)[[]FormClosing[]]\r\n).+", RegexOptions.Singleline).Value;
+				__BasicAllText_ = Regex.Match(_IniText_, @"^.*?\r\n(?=[[]Path[]])", RegexOptions.Singleline).Value;
+				__PathAllText_ = Regex.Match(_IniText_, @"(?<=(^|\n)[[]Path[]]\r\n).*?\r\n(?=[[]FormClosing[]])", RegexOptions.Singleline).Value;
+				__FormClosingAllText_ = Regex.Match(_IniText_, @"(?<=(^|\n)[[]FormClosing[]]\r\n).+", RegexOptions.Singleline).Value;
 				
 				// If either required section is missing, the form is closed without saving.
-				if (!(Regex.IsMatch(_st1_, @"^.*?\r\n(?=[[]FormClosing[]])", RegexOptions.Singleline)
-				      && Regex.IsMatch(_st1_, @"(?<=(^|\n)[[]FormClosing[]]\r\n).+", RegexOptions.Singleline)))
+				if (!(Regex.IsMatch(_IniText_, @"^.*?\r\n(?=[[]FormClosing[]])", RegexOptions.Singleline)
+				      && Regex.IsMatch(_IniText_, @"(?<=(^|\n)[[]FormClosing[]]\r\n).+", RegexOptions.Singleline)))
 				{
 					__FormClosingAllText_ = "";
 					return;
 				}
 
-				_st1_ = __PathAllText_;
+				_IniText_ = __PathAllText_;
 				// Each pass adds the first line that starts with text, up to a tab or a tab-separated
 				// "//" remark, then removes that line. Blank and tab-indented lines are skipped.
-				while (Regex.IsMatch(_st1_, @"^[^\t\r\n]+(\t+//|\t|\r|\n|$)", RegexOptions.Multiline))
+				while (Regex.IsMatch(_IniText_, @"^[^\t\r\n]+(\t+//|\t|\r|\n|$)", RegexOptions.Multiline))
 				{
-					ExeComboBox.Items.Add(Regex.Match(_st1_, @"^[^\t\r\n]+?(?=(\t+//|\t|\r|\n|$))", RegexOptions.Multiline).Value);
+					ExeComboBox.Items.Add(Regex.Match(_IniText_, @"^[^\t\r\n]+?(?=(\t+//|\t|\r|\n|$))", RegexOptions.Multiline).Value);
 					regexpattern1 = new Regex(@"^[^\t\r\n].*?$", RegexOptions.Multiline);
-					_st1_ = regexpattern1.Replace(_st1_, "", 1);
+					_IniText_ = regexpattern1.Replace(_IniText_, "", 1);
 				}
 
 				try
@@ -334,16 +334,16 @@ namespace Transmitter
 			// The file is rebuilt as the basic part, then [Path] with its lines unchanged, then a
 			// fresh [FormClosing] block. Both combo box indexes are written 1-based, matching
 			// ReadConfig's "-1".
-			_st1_ = __BasicAllText_ + "[Path]\r\n" + __PathAllText_ +
+			_IniText_ = __BasicAllText_ + "[Path]\r\n" + __PathAllText_ +
 				"[FormClosing]\r\nLeft\t" + Left + "\r\nTop\t" + Top + "\r\nWidth\t" + Width + "\r\nOnTop\t" + OnTopCheckBox.Checked.ToString() + "\r\nDefault\t" + DefaultCheckBox.Checked.ToString() +
 				"\r\nSort\t" + SortCheckBox.Checked.ToString() + "\r\nProgress\t" + ProgressCheckBox.Checked.ToString() + "\r\nForm2Left\t" + _Form2Left_ + "\r\nForm2Top\t" + _Form2Top_ + "\r\nIntervalComboBox\t" + Convert.ToInt32(IntervalComboBox.SelectedIndex + 1) + "\r\nExeComboBox\t" + Convert.ToInt32(ExeComboBox.SelectedIndex + 1) + "\r\nInterval\t" + IntervalNumericUpDown.Value;
 			
 			// The file is written only when its text differs. The watcher reacts to changes of
 			// ini.utf8, so this avoids a write, and the reload it may trigger, when nothing
 			// changed.
-			if (_st1_ != "" && _st1_ != Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8"))
+			if (_IniText_ != "" && _IniText_ != Alphaleonis.Win32.Filesystem.File.ReadAllText("ini.utf8"))
 			{
-				Alphaleonis.Win32.Filesystem.File.WriteAllText("ini.utf8", _st1_);	
+				Alphaleonis.Win32.Filesystem.File.WriteAllText("ini.utf8", _IniText_);	
 			}
 		}
 		
@@ -367,10 +367,10 @@ namespace Transmitter
 		
 		void Form1_DragDrop(object sender, DragEventArgs e)
 		{
-			_Array_ = (string[])e.Data.GetData(DataFormats.FileDrop, false);
-			_HashSet_.Clear();
-			_HashSet_.UnionWith(_Array_);
-			_List1_ = _HashSet_.ToList();
+			_Paths_ = (string[])e.Data.GetData(DataFormats.FileDrop, false);
+			_PathSet_.Clear();
+			_PathSet_.UnionWith(_Paths_);
+			_Files_ = _PathSet_.ToList();
 
 			DragDrop2();
 		}
@@ -379,7 +379,7 @@ namespace Transmitter
 		{
 			if (SortCheckBox.Checked)
 			{			
-				_List1_.Sort((string a, string b) => new StringNum(a).CompareTo(new StringNum(b)));
+				_Files_.Sort((string a, string b) => new StringNum(a).CompareTo(new StringNum(b)));
 			}
 			ProcessStart();
 		}
@@ -399,25 +399,25 @@ namespace Transmitter
 			ProgressDialog _ProgressDialog = new ProgressDialog();
 			
 			// The progress box is shown only for two or more files.
-			if (ProgressCheckBox.Checked && _List1_.Count >= 2)
+			if (ProgressCheckBox.Checked && _Files_.Count >= 2)
 			{
 				_ProgressDialog.Minimum = 0;
-				_ProgressDialog.Maximum = _List1_.Count;
+				_ProgressDialog.Maximum = _Files_.Count;
 				_ProgressDialog.Value = 0;
-				_ProgressDialog.Title = "0 / " + Convert.ToString(_List1_.Count);
+				_ProgressDialog.Title = "0 / " + Convert.ToString(_Files_.Count);
 				_ProgressDialog.Show(this);
 				_Form2Exists_ = true;
 			}
 
 			if (DefaultCheckBox.Checked)
 			{
-				for (_1_ = 1; _1_ <= _List1_.Count; _1_++)
+				for (_Step_ = 1; _Step_ <= _Files_.Count; _Step_++)
 				{
 					try
 					{
 						// Failures are ignored so one file that cannot be opened does not stop the
 						// rest.
-						Process.Start(_List1_[_1_ - 1]);
+						Process.Start(_Files_[_Step_ - 1]);
 					}
 					catch
 					{
@@ -453,7 +453,7 @@ namespace Transmitter
 					}
 	
 					// There is no wait after the last file.
-					if (_1_ < _List1_.Count)
+					if (_Step_ < _Files_.Count)
 					{
 						CancelableSleep();
 						Pause();
@@ -468,13 +468,13 @@ namespace Transmitter
 			}
 			else
 			{
-				for (_1_ = 1; _1_ <= _List1_.Count; _1_++)
+				for (_Step_ = 1; _Step_ <= _Files_.Count; _Step_++)
 				{
 					try
 					{
 						// The path is quoted so names with spaces reach the program as one
 						// argument.
-						Process.Start(Convert.ToString(ExeComboBox.SelectedItem), "\"" + _List1_[_1_ - 1] + "\"");
+						Process.Start(Convert.ToString(ExeComboBox.SelectedItem), "\"" + _Files_[_Step_ - 1] + "\"");
 					}
 					catch
 					{
@@ -507,7 +507,7 @@ namespace Transmitter
 						}
 					}
 	
-						if (_1_ < _List1_.Count)
+						if (_Step_ < _Files_.Count)
 					{
 						CancelableSleep();
 						Pause();
@@ -555,34 +555,34 @@ namespace Transmitter
 			switch (IntervalComboBox.SelectedItem as string)
 			{
 				case "msec":
-					_1_ = 100;
+					_Step_ = 100;
 					break;
 				default:
-					_1_ = 1;
+					_Step_ = 1;
 					break;
 			}
 			
 			if (e.Delta > 0)
 			{
-				if (IntervalNumericUpDown.Value > IntervalNumericUpDown.Maximum - System.Convert.ToDecimal(_1_))
+				if (IntervalNumericUpDown.Value > IntervalNumericUpDown.Maximum - System.Convert.ToDecimal(_Step_))
 				{
 					IntervalNumericUpDown.Value = IntervalNumericUpDown.Maximum;
 				}
 				else
 				{
-					IntervalNumericUpDown.Value += System.Convert.ToDecimal(_1_);
+					IntervalNumericUpDown.Value += System.Convert.ToDecimal(_Step_);
 				}
 			}
 			
 			if (e.Delta < 0)
 			{
-				if (IntervalNumericUpDown.Value < IntervalNumericUpDown.Minimum + System.Convert.ToDecimal(_1_))
+				if (IntervalNumericUpDown.Value < IntervalNumericUpDown.Minimum + System.Convert.ToDecimal(_Step_))
 				{
 					IntervalNumericUpDown.Value = IntervalNumericUpDown.Minimum;
 				}
 				else
 				{
-					IntervalNumericUpDown.Value -= System.Convert.ToDecimal(_1_);
+					IntervalNumericUpDown.Value -= System.Convert.ToDecimal(_Step_);
 				}
 			}
 			// Puts the caret at the end of the text.
@@ -619,12 +619,12 @@ namespace Transmitter
 		/// </summary>
 		void FileSystemWatcher1_Changed(object sender, FileSystemEventArgs e)
 		{
-			_st2_ = Convert.ToString(ExeComboBox.SelectedItem);
+			_SelectedExe_ = Convert.ToString(ExeComboBox.SelectedItem);
 			ExeComboBox.Items.Clear();
 			ReadConfig();
 			try
 			{
-				ExeComboBox.SelectedItem = _st2_;
+				ExeComboBox.SelectedItem = _SelectedExe_;
 			}
 			catch
 			{
@@ -672,19 +672,19 @@ namespace Transmitter
 				// Reached when the total does not fit in Int32, e.g. 1000 hours = 3,600,000,000
 				// ms. It then waits Interval ms, unit times, splitting any wait over
 				// Int32.MaxValue.
-				for (_IntervalInt_ = 1; _IntervalInt_ <= _IntervalMultiply_; _IntervalInt_++)
+				for (_IntervalRepeat_ = 1; _IntervalRepeat_ <= _IntervalMultiply_; _IntervalRepeat_++)
 				{
-					_IntervalDecimal_ = IntervalNumericUpDown.Value;
-					while (_IntervalDecimal_ > 0)
+					_IntervalLeft_ = IntervalNumericUpDown.Value;
+					while (_IntervalLeft_ > 0)
 					{
-						if (_IntervalDecimal_ > Int32.MaxValue)
+						if (_IntervalLeft_ > Int32.MaxValue)
 						{
 							token.WaitHandle.WaitOne(Int32.MaxValue);
-							_IntervalDecimal_ -= Int32.MaxValue;
+							_IntervalLeft_ -= Int32.MaxValue;
 						}
 						else
 						{
-							token.WaitHandle.WaitOne(Convert.ToInt32(_IntervalDecimal_));
+							token.WaitHandle.WaitOne(Convert.ToInt32(_IntervalLeft_));
 							break;
 						}
 					}				
