@@ -184,13 +184,13 @@ namespace Transmitter
 				// args[0] is this program's path, and HashSet keeps the first of each path in
 				// insertion order, so it is the first item even when a path is given twice.
 				_Files_.RemoveAt(0);
-				DragDrop2();
+				SortAndOpen();
 				// Clearing this closes the form straight after the run and skips saving settings.
 				__FormClosingAllText_ = "";
 			}
 			
 			if (__FormClosingAllText_ == "") Close();
-			else ReadConfig2();
+			else ReadWindowConfig();
 			
 			if (__FormClosingAllText_ == "") Close();
 		}
@@ -277,7 +277,7 @@ namespace Transmitter
 			}
 		}
 		
-		public void ReadConfig2()
+		public void ReadWindowConfig()
 		{
 			try
 			{
@@ -372,10 +372,10 @@ namespace Transmitter
 			_PathSet_.UnionWith(_Paths_);
 			_Files_ = _PathSet_.ToList();
 
-			DragDrop2();
+			SortAndOpen();
 		}
 		
-		public void DragDrop2()
+		public void SortAndOpen()
 		{
 			if (SortCheckBox.Checked)
 			{			
@@ -632,7 +632,7 @@ namespace Transmitter
 			}
 			
 			if (__FormClosingAllText_ == "") Close();
-			else ReadConfig2();
+			else ReadWindowConfig();
 			
 			if (__FormClosingAllText_ == "") Close();
 		}
@@ -761,7 +761,7 @@ namespace Transmitter
 					_maximum = value;
 					if(form != null)
 					{
-						form.Invoke(new MethodInvoker(SetProgressMaximun));
+						form.Invoke(new MethodInvoker(SetProgressMaximum));
 					}
 				}
 			}
@@ -875,7 +875,7 @@ namespace Transmitter
 				}
 			}
 		
-			private void SetProgressMaximun()
+			private void SetProgressMaximum()
 			{
 				if(form != null && !form.IsDisposed)
 				{

@@ -59,7 +59,7 @@ namespace Transmitter.Tests {
             Directory.SetCurrentDirectory(dir);
             var form = new Form1();
             form.ReadConfig();
-            form.ReadConfig2();
+            form.ReadWindowConfig();
             return form;
         }
 
