@@ -13,7 +13,6 @@ namespace Transmitter
 {
 	public class Form1 : Form
 	{
-		Regex regexpattern1;
 	
 		const int AllBitsSet = -1;
 		
@@ -236,8 +235,7 @@ namespace Transmitter
 				while (Regex.IsMatch(_IniText_, @"^[^\t\r\n]+(\t+//|\t|\r|\n|$)", RegexOptions.Multiline))
 				{
 					ExeComboBox.Items.Add(Regex.Match(_IniText_, @"^[^\t\r\n]+?(?=(\t+//|\t|\r|\n|$))", RegexOptions.Multiline).Value);
-					regexpattern1 = new Regex(@"^[^\t\r\n].*?$", RegexOptions.Multiline);
-					_IniText_ = regexpattern1.Replace(_IniText_, "", 1);
+					_IniText_ = new Regex(@"^[^\t\r\n].*?$", RegexOptions.Multiline).Replace(_IniText_, "", 1);
 				}
 
 				try
@@ -265,7 +263,7 @@ namespace Transmitter
 					DefaultCheckBox.Checked = false;
 					SortCheckBox.Checked = false;
 					ProgressCheckBox.Checked = true;
-					IntervalNumericUpDown.Value = Convert.ToDecimal(0);
+					IntervalNumericUpDown.Value = 0;
 					IntervalComboBox.SelectedIndex = 1;
 					_Form2Left_ = 0;
 					_Form2Top_ = 0;
@@ -336,7 +334,7 @@ namespace Transmitter
 			// ReadConfig's "-1".
 			_IniText_ = __BasicAllText_ + "[Path]\r\n" + __PathAllText_ +
 				"[FormClosing]\r\nLeft\t" + Left + "\r\nTop\t" + Top + "\r\nWidth\t" + Width + "\r\nOnTop\t" + OnTopCheckBox.Checked.ToString() + "\r\nDefault\t" + DefaultCheckBox.Checked.ToString() +
-				"\r\nSort\t" + SortCheckBox.Checked.ToString() + "\r\nProgress\t" + ProgressCheckBox.Checked.ToString() + "\r\nForm2Left\t" + _Form2Left_ + "\r\nForm2Top\t" + _Form2Top_ + "\r\nIntervalComboBox\t" + Convert.ToInt32(IntervalComboBox.SelectedIndex + 1) + "\r\nExeComboBox\t" + Convert.ToInt32(ExeComboBox.SelectedIndex + 1) + "\r\nInterval\t" + IntervalNumericUpDown.Value;
+				"\r\nSort\t" + SortCheckBox.Checked.ToString() + "\r\nProgress\t" + ProgressCheckBox.Checked.ToString() + "\r\nForm2Left\t" + _Form2Left_ + "\r\nForm2Top\t" + _Form2Top_ + "\r\nIntervalComboBox\t" + (IntervalComboBox.SelectedIndex + 1) + "\r\nExeComboBox\t" + (ExeComboBox.SelectedIndex + 1) + "\r\nInterval\t" + IntervalNumericUpDown.Value;
 			
 			// The file is written only when its text differs. The watcher reacts to changes of
 			// ini.utf8, so this avoids a write, and the reload it may trigger, when nothing
@@ -404,7 +402,7 @@ namespace Transmitter
 				_ProgressDialog.Minimum = 0;
 				_ProgressDialog.Maximum = _Files_.Count;
 				_ProgressDialog.Value = 0;
-				_ProgressDialog.Title = "0 / " + Convert.ToString(_Files_.Count);
+				_ProgressDialog.Title = "0 / " + _Files_.Count;
 				_ProgressDialog.Show(this);
 				_Form2Exists_ = true;
 			}
@@ -441,7 +439,7 @@ namespace Transmitter
 							_ProgressDialog.Value -= 1;
 						}
 						
-						_ProgressDialog.Title = Convert.ToString(_ProgressDialog.Value) + " / " + Convert.ToString(_ProgressDialog.Maximum);
+						_ProgressDialog.Title = _ProgressDialog.Value + " / " + _ProgressDialog.Maximum;
 						
 						Pause();
 						if (_ProgressDialog.Canceled)
@@ -496,7 +494,7 @@ namespace Transmitter
 							_ProgressDialog.Value -= 1;
 						}
 						
-						_ProgressDialog.Title = Convert.ToString(_ProgressDialog.Value) + " / " + Convert.ToString(_ProgressDialog.Maximum);
+						_ProgressDialog.Title = _ProgressDialog.Value + " / " + _ProgressDialog.Maximum;
 						
 						Pause();
 						if (_ProgressDialog.Canceled)
@@ -564,25 +562,25 @@ namespace Transmitter
 			
 			if (e.Delta > 0)
 			{
-				if (IntervalNumericUpDown.Value > IntervalNumericUpDown.Maximum - System.Convert.ToDecimal(_Step_))
+				if (IntervalNumericUpDown.Value > IntervalNumericUpDown.Maximum - _Step_)
 				{
 					IntervalNumericUpDown.Value = IntervalNumericUpDown.Maximum;
 				}
 				else
 				{
-					IntervalNumericUpDown.Value += System.Convert.ToDecimal(_Step_);
+					IntervalNumericUpDown.Value += _Step_;
 				}
 			}
 			
 			if (e.Delta < 0)
 			{
-				if (IntervalNumericUpDown.Value < IntervalNumericUpDown.Minimum + System.Convert.ToDecimal(_Step_))
+				if (IntervalNumericUpDown.Value < IntervalNumericUpDown.Minimum + _Step_)
 				{
 					IntervalNumericUpDown.Value = IntervalNumericUpDown.Minimum;
 				}
 				else
 				{
-					IntervalNumericUpDown.Value -= System.Convert.ToDecimal(_Step_);
+					IntervalNumericUpDown.Value -= _Step_;
 				}
 			}
 			// Puts the caret at the end of the text.
@@ -639,9 +637,7 @@ namespace Transmitter
 		
 		void QButton_Click(object sender, EventArgs e)
 		{
-			FormQ _FormQ = new FormQ();
-			
-			_FormQ.Show();
+			new FormQ().Show();
 		}
 		
 		void DefaultCheckBox_CheckedChanged(object sender, EventArgs e)
