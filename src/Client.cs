@@ -149,7 +149,7 @@ namespace Transmitter {
                         throw new Exception("Network error (1)");
                     }
 
-                    long count = 0, receivedBytes = 0;
+                    long count = 0, sentBytes = 0;
                     byte[] buffer = new byte[BUFFER_MAX];
 
                     // Progress bar Headline
@@ -162,14 +162,14 @@ namespace Transmitter {
                     while (fs.Position < fs.Length) {
                         // count is what Read actually returned, which can be less than the buffer,
                         // so the final partial chunk is written at its true length.
-                        receivedBytes += count = fs.Read(buffer, 0, buffer.Length);
+                        sentBytes += count = fs.Read(buffer, 0, buffer.Length);
                         netstream.Write(buffer, 0, (int)count);
 
                         // Progress bar Value
                         onProgressChanged.Report(
                             Tuple.Create(
                                 (string)null,
-                                string.Format("{0} from {1}", i + 1, filePaths.Length), (int)(receivedBytes * (100.0 / fs.Length))
+                                string.Format("{0} from {1}", i + 1, filePaths.Length), (int)(sentBytes * (100.0 / fs.Length))
                             )
                         );
                         // Cancellation is checked only between chunks, and it ends the whole

@@ -32,23 +32,23 @@ namespace Transmitter {
       watch = new Stopwatch();
       this.checkCRC = checkCRC;
       this.onProgressChanged = onProgressChanged;
-      string[] ipAdressAndPort = null;
+      string[] ipAddressAndPort = null;
 
       if (address.StartsWith("http://")) {
         address = address.Substring(7);
       }
 
-      ipAdressAndPort = address.Split(':');
-      if (ipAdressAndPort.Length != 2) {
+      ipAddressAndPort = address.Split(':');
+      if (ipAddressAndPort.Length != 2) {
         throw new Exception("Wrong format of address " + address);
       }
 
-      ipAddress = ipAdressAndPort[0];
-      if (ipAdressAndPort[1].EndsWith("/")) {
-        ipAdressAndPort[1] = ipAdressAndPort[1].TrimEnd('/');
+      ipAddress = ipAddressAndPort[0];
+      if (ipAddressAndPort[1].EndsWith("/")) {
+        ipAddressAndPort[1] = ipAddressAndPort[1].TrimEnd('/');
       }
 
-      port = ipAdressAndPort[1];
+      port = ipAddressAndPort[1];
 
       if (String.IsNullOrWhiteSpace(ipAddress) ||
         String.IsNullOrWhiteSpace(port)) {
@@ -264,12 +264,12 @@ namespace Transmitter {
     private int ReadBytes(byte[] buffer, int count)
     {
       int bytesRead = 0;
-      var k = count;
+      var needBytes = count;
       count = 0;
       try {
         do {
-          bytesRead += count = netstream.Read(buffer, bytesRead, k - bytesRead);
-        } while (count > 0 && bytesRead < k);
+          bytesRead += count = netstream.Read(buffer, bytesRead, needBytes - bytesRead);
+        } while (count > 0 && bytesRead < needBytes);
       } catch {
         bytesRead = 0;
       }
@@ -279,10 +279,10 @@ namespace Transmitter {
     private void WriteBytes(byte[] buffer, int count)
     {
       // Writes in BUFFER_MAX slices, e.g. 5000 bytes go as 2048, 2048 and 904.
-      var readingCount = count / BUFFER_MAX;
+      var fullChunkCount = count / BUFFER_MAX;
       var lastChunkSize = count % BUFFER_MAX;
       int offset = 0;
-      for (int i = 0; i < readingCount; ++i) {
+      for (int i = 0; i < fullChunkCount; ++i) {
         netstream.Write(buffer, offset, BUFFER_MAX);
         offset += BUFFER_MAX;
       }
